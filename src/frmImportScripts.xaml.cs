@@ -296,6 +296,8 @@ namespace MelvaZo
                             {
                                 percentComplete = Convert.ToInt32((counter / totalScriptCount) * 100);
                                 worker.ReportProgress(percentComplete, px.FirstName + " " + px.LastName);
+                                r.patientFirstName = px.FirstName;
+                                r.patientSurname = px.LastName;
                                 px.scripts.Add(r);
                                 counter++;
                             }

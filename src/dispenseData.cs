@@ -1,0 +1,117 @@
+using System;
+
+namespace MelvaZo
+{
+    /// <summary>
+    /// A row of zephyr.Patient in the posworks Integrations database.
+    /// </summary>
+    public class posworksPatientData
+    {
+        public string PatientID { get; set; }
+        public string dispenseID => PatientID;
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string Address { get; set; }
+        public string Suburb { get; set; }
+        public string Postcode { get; set; }
+        public string dateOfBirth { get; set; }
+        public string custPhone { get; set; }
+    }
+
+    /// <summary>
+    /// The script columns that posworks' zephyr.Script and corum's script query share.
+    /// </summary>
+    public class sqlScriptData : IZephyrScriptData
+    {
+        public bool isEnabled { get; set; }
+        public bool claimItem { get; set; }
+        public double pharmAmount { get; set; }
+        public double costPrice { get; set; }
+        public string dispenseScriptID { get; set; }
+        public string dispenseItemID { get; set; }
+        public string itemBarcode { get; set; }
+        public string patientFirstName { get; set; }
+        public string patientSurname { get; set; }
+        public string scriptNumber { get; set; }
+        public string ItemName { get; set; }
+        public DateTime DispensedDate { get; set; }
+        public string DateDispensed => DispensedDate.ToString("yyyy-MM-dd");
+        public int? Qty { get; set; }
+    }
+
+    /// <summary>
+    /// A row of zephyr.Script in the posworks Integrations database.
+    /// </summary>
+    public class posworksScriptData : sqlScriptData
+    {
+        public string PatientID { get; set; }
+        public bool isDeferred { get; set; }
+        public bool isDeleted { get; set; }
+        public bool isOwing { get; set; }
+    }
+
+    /// <summary>
+    /// A person as corumAPI reads it: posworks' patient under corum's PersonID.
+    /// </summary>
+    public class corumPatientData : posworksPatientData
+    {
+        public string PersonID
+        {
+            get { return PatientID; }
+            set { PatientID = value; }
+        }
+    }
+
+    public class corumScriptData : sqlScriptData
+    {
+        public string PersonID { get; set; }
+    }
+
+    /// <summary>
+    /// A client of the zDispense server.
+    /// </summary>
+    public class zDispensePatientData
+    {
+        public string id { get; set; }
+        public string dispenseID => id;
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string Address { get; set; }
+        public string homeAddress { get; set; }
+        public string SuburbName { get; set; }
+        public string homePostCode { get; set; }
+        public string DateOfBirth { get; set; }
+        public string custPhone { get; set; }
+    }
+
+    public class zDispenseScriptData : IZephyrScriptData
+    {
+        public bool isEnabled { get; set; }
+        public bool claimItem { get; set; }
+        public double pharmAmount { get; set; }
+        public double costPrice { get; set; }
+        public string dispenseScriptID { get; set; }
+        public string dispenseItemID { get; set; }
+        public string itemBarcode { get; set; }
+        public string patientFirstName { get; set; }
+        public string patientSurname { get; set; }
+        public string scriptNumber { get; set; }
+        public string ItemName { get; set; }
+        public string DateDispensed { get; set; }
+        public int? Qty { get; set; }
+        public bool isOwing { get; set; }
+        public bool isDeferred { get; set; }
+    }
+
+    public class zDispenseStockData
+    {
+        public string id { get; set; }
+        public double lastInvCostEx { get; set; }
+        public double gstAmount { get; set; }
+    }
+
+    public class tokenResponse
+    {
+        public string token { get; set; }
+    }
+}
