@@ -41,7 +41,7 @@ namespace MelvaZo
         {
             using (IDbConnection db = new SqlConnection(dispenseDetails.dbConString))
             {
-                return db.Query<corumScriptData>("SELECT PersonID, DispenseID AS dispenseScriptID, DrugCode AS dispenseItemID, APN AS itemBarcode, ScriptNumber AS scriptNumber, DrugName AS ItemName, DispensedDate, Quantity AS Qty, Price AS pharmAmount FROM dbo.Dispense WHERE PersonID = @dispenseID AND DispensedDate > @dateFrom ORDER BY DispensedDate DESC", new { dispenseID, dateFrom }).ToList();
+                return db.Query<corumScriptData>("SELECT PersonID, DispenseID AS dispenseScriptID, DrugCode AS dispenseItemID, APN AS itemBarcode, ScriptNumber AS scriptNumber, DrugName AS ItemName, CONVERT(char(10), DispensedDate, 23) AS DateDispensed, Quantity AS Qty, Price AS pharmAmount FROM dbo.Dispense WHERE PersonID = @dispenseID AND DispensedDate > @dateFrom ORDER BY DispensedDate DESC", new { dispenseID, dateFrom }).ToList();
             }
         }
 

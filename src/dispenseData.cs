@@ -19,32 +19,16 @@ namespace MelvaZo
     }
 
     /// <summary>
-    /// The script columns that posworks' zephyr.Script and corum's script query share.
-    /// </summary>
-    public class sqlScriptData : IZephyrScriptData
-    {
-        public bool isEnabled { get; set; }
-        public bool claimItem { get; set; }
-        public double pharmAmount { get; set; }
-        public double costPrice { get; set; }
-        public string dispenseScriptID { get; set; }
-        public string dispenseItemID { get; set; }
-        public string itemBarcode { get; set; }
-        public string patientFirstName { get; set; }
-        public string patientSurname { get; set; }
-        public string scriptNumber { get; set; }
-        public string ItemName { get; set; }
-        public DateTime DispensedDate { get; set; }
-        public string DateDispensed => DispensedDate.ToString("yyyy-MM-dd");
-        public int? Qty { get; set; }
-    }
-
-    /// <summary>
     /// A row of zephyr.Script in the posworks Integrations database.
     /// </summary>
-    public class posworksScriptData : sqlScriptData
+    public class posworksScriptData : zephyrScriptData
     {
         public string PatientID { get; set; }
+        public DateTime DispensedDate
+        {
+            get { return DateTime.Parse(DateDispensed); }
+            set { DateDispensed = value.ToString("yyyy-MM-dd"); }
+        }
         public bool isDeferred { get; set; }
         public bool isDeleted { get; set; }
         public bool isOwing { get; set; }
@@ -62,7 +46,7 @@ namespace MelvaZo
         }
     }
 
-    public class corumScriptData : sqlScriptData
+    public class corumScriptData : zephyrScriptData
     {
         public string PersonID { get; set; }
     }
@@ -84,21 +68,8 @@ namespace MelvaZo
         public string custPhone { get; set; }
     }
 
-    public class zDispenseScriptData : IZephyrScriptData
+    public class zDispenseScriptData : zephyrScriptData
     {
-        public bool isEnabled { get; set; }
-        public bool claimItem { get; set; }
-        public double pharmAmount { get; set; }
-        public double costPrice { get; set; }
-        public string dispenseScriptID { get; set; }
-        public string dispenseItemID { get; set; }
-        public string itemBarcode { get; set; }
-        public string patientFirstName { get; set; }
-        public string patientSurname { get; set; }
-        public string scriptNumber { get; set; }
-        public string ItemName { get; set; }
-        public string DateDispensed { get; set; }
-        public int? Qty { get; set; }
         public bool isOwing { get; set; }
         public bool isDeferred { get; set; }
     }

@@ -27,11 +27,6 @@ namespace ZephyrDispenseSystem
                     showButton(btnYes, true);
                     showButton(btnNo, false);
                     break;
-                case MessageBoxButton.YesNoCancel:
-                    showButton(btnYes, true);
-                    showButton(btnNo, false);
-                    showButton(btnCancel, false);
-                    break;
                 default:
                     showButton(btnOK, true);
                     break;
