@@ -129,6 +129,8 @@ namespace MelvaZo
             // The log is opened from LocalApplicationData through the shell, so the file opens in
             // whatever program is registered for .txt files.
             var customLogPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "MelvaZo\\ErrorLog.txt");
+            // A log that nothing has written yet is created empty, since the shell can't open a missing file.
+            System.IO.File.AppendAllText(customLogPath, "");
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(customLogPath) { UseShellExecute = true });
 
         }

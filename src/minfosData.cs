@@ -149,7 +149,9 @@ namespace MelvaZo
         public int? AQuantity { get; set; }
         [JsonProperty("a:Price")]
         public double APrice { get; set; }
+        [JsonProperty("prescriberNo")]
         public string prescriberNumber { get; set; }
+        [JsonProperty("prescriberName")]
         public string prescriberSurname { get; set; }
 
         public bool isEnabled { get; set; }

@@ -1,8 +1,10 @@
 // Stands in for the remote claims service that MelvaZo reaches through Utility.callZephyrAPI
 // (sign-in, password reset, chemist profile, patients, scripts, batches, statements, lists).
 // Every reply is computed from data kept in memory, seeded from seed.json at start and changed
-// by earlier calls; nothing is written back to the file. Replies use the member names of the
-// client's zephyrResponseDataList and ZephyrProfileResponse (src/zephyrData.cs).
+// by earlier calls; nothing is written back to the file. Only the keys issued at sign-in last: they
+// are kept in sessions.json beside seed.json, so they stay valid after a restart, and any other key
+// gets 401. Replies use the member names of the client's zephyrResponseDataList and
+// ZephyrProfileResponse (src/zephyrData.cs).
 // A password-reset code is printed on the console instead of being mailed.
 // checkBatchRequirements rule: a script of the batch must be sent in on paper when it is a manual
 // script (its dispenseScriptID starts with "manualSx") or its pharmAmount is 100 or more.
@@ -18,7 +20,8 @@ public static class ClaimsService
     {
         var json = new JsonSerializerOptions(JsonSerializerDefaults.Web) { PropertyNamingPolicy = null };
         var data = JsonSerializer.Deserialize<Store>(File.ReadAllText(seedPath), json);
-        var sessions = new Dictionary<string, Session>();
+        string sessionsPath = Path.Combine(Path.GetDirectoryName(seedPath), "sessions.json");
+        var sessions = File.Exists(sessionsPath) ? JsonSerializer.Deserialize<Dictionary<string, Session>>(File.ReadAllText(sessionsPath), json) : new Dictionary<string, Session>();
         var errors = new List<ErrorEntry>();
         string resetCode = null;
         var gate = new SemaphoreSlim(1, 1);
@@ -31,7 +34,7 @@ public static class ClaimsService
         var app = builder.Build();
 
         // One request at a time, so the handlers below can change the data without locks. All but
-        // the sign-in and reset calls need a bearer token that this instance issued.
+        // the sign-in and reset calls need a bearer token that this service issued.
         app.Use(async (context, next) =>
         {
             await gate.WaitAsync();
@@ -65,6 +68,7 @@ public static class ClaimsService
             var session = new Session(NewKey(), NewKey(), request.Headers["deviceInfo"].ToString());
             string token = NewKey();
             sessions[token] = session;
+            File.WriteAllText(sessionsPath, JsonSerializer.Serialize(sessions, json));
             return Results.Json(new { Result = true, token, session.refreshToken, session.validationToken });
         });
 

@@ -4,15 +4,20 @@
   this is a plain T-SQL script for a local SQL Server on Windows, with the same customers and
   scripts as dispense.json (ids as strings).
 
-  Part 1 (posworks) must go on the named instance POSWORKS, which is where posworksAPI connects
-  (<computer>\POSWORKS, or the named pipe \\<computer>\pipe\MSSQL$POSWORKS\sql\query, so enable Named
-  Pipes for that instance if the pipe is used). Part 2 (corum) goes on the instance that corumAPI
-  connects to; running the whole file on POSWORKS also creates it there. Each part creates the SQL
-  login itself, so a part can be run alone on another instance. SQL Server authentication
-  (mixed mode) must be enabled, because MelvaZo signs in as the login below
-  (user melvazo, password as in dispense.json), which gets read access to both databases.
+  <server> below is the dispense server saved in Settings (this computer, e.g. localhost).
+  Part 1 (posworks, dispense type 1) must go on the named instance POSWORKS, which is where
+  posworksAPI connects (<server>\POSWORKS, or the named pipe \\<server>\pipe\MSSQL$POSWORKS\sql\query,
+  so enable Named Pipes for that instance if the pipe is used). Part 2 (corum, dispense type 4) must
+  go on the default instance, which is where corumAPI connects (Data Source=<server>). Each part
+  creates the SQL login itself. SQL Server authentication (mixed mode) must be enabled on both
+  instances, because MelvaZo signs in as the login below (user melvazo, password as in
+  dispense.json), which gets read access to both databases.
 
-      sqlcmd -S .\POSWORKS -E -i dispense.sql
+      sqlcmd -S .\POSWORKS -E -i dispense.sql     (for type 1: Integrations on <server>\POSWORKS)
+      sqlcmd -S . -E -i dispense.sql              (for type 4: Corum on the default instance)
+
+  Each command runs the whole file, so each instance also gets the other part's database, which
+  no API reads there.
 
   The script can be run again: it drops and recreates its tables.
 */

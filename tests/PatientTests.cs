@@ -94,5 +94,23 @@ namespace MelvaZo.Tests
 
             Assert.Empty(minfosAPI.getPatientScriptList("1008", "2026-06-01T00:00:00Z", worker, "Marie Jones"));
         }
+
+        [Fact]
+        public void UploadedScriptKeepsItsPrescriber()
+        {
+            var worker = new BackgroundWorker { WorkerReportsProgress = true };
+            AScript s5005 = minfosAPI.getPatientScriptList("1001", "2026-06-01T00:00:00Z", worker, "Jane Citizen").Single(s => s.ACode == 5005);
+            s5005.claimItem = true;
+            zephyrPatientData jane = Utility.checkPatientList().Single(p => p.dispenseID == "1001");
+            jane.scripts = new List<IZephyrScriptData> { s5005 };
+
+            // As frmImportScripts.btnUpload_Click sends the batch and then reads its requirements.
+            string upload = JsonConvert.SerializeObject(new zephyrResponseDataList { patients = new List<zephyrPatientData> { jane } });
+            int batchID = JsonConvert.DeserializeObject<zephyrResponseDataList>(Utility.callZephyrAPI(Method.Post, "scripts/addNewBatch/", true, "", upload, "")).newID;
+            string required = Utility.callZephyrAPI(Method.Get, "scripts/checkBatchRequirements/", true, batchID.ToString(), "", "");
+            zephyrScriptData sent = JsonConvert.DeserializeObject<zephyrResponseDataList>(required).scripts.Single(s => s.dispenseScriptID == "5005");
+            Assert.Equal("Dr Bob White", sent.prescriberName);
+            Assert.Equal("3456789B", sent.prescriberNo);
+        }
     }
 }
