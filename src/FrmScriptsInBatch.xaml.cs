@@ -57,9 +57,9 @@ namespace MelvaZo
         private void openPatientDetails(object sender, RoutedEventArgs e)
         {
             
-            // The script ID is read from the text of the first column of the selected row, so that
-            // column must keep holding the ID and must convert cleanly with Convert.ToInt32.
-            DataGridRow row = (DataGridRow)gridPatientList.ItemContainerGenerator.ContainerFromIndex(gridPatientList.SelectedIndex);
+            // The script ID is read from the text of the first column of the clicked button's row, so
+            // that column must keep holding the ID and must convert cleanly with Convert.ToInt32.
+            DataGridRow row = DataGridRow.GetRowContainingElement((FrameworkElement)sender);
             string txtSciptID = ((TextBlock)((DataGridCell)gridPatientList.Columns[0].GetCellContent(row).Parent).Content).Text;
             frmPatientDetails frmPatList = new frmPatientDetails(Convert.ToInt32(txtSciptID));
             

@@ -47,7 +47,13 @@ namespace MelvaZo
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
             // Dispense system 3 is the only one that needs a client key; it is checked before
-            // anything is changed so that a missing key stops the save.
+            // anything is changed so that a missing key stops the save. With no system chosen there
+            // is nothing to save.
+            if (cmbDispenseSystem.SelectedValue == null)
+            {
+                msgBox.Show(this, "Please select your Dispense System", MessageBoxButton.OK);
+                return;
+            }
             if (int.Parse(cmbDispenseSystem.SelectedValue.ToString()) == 3 && string.IsNullOrEmpty(txtClientKey.Text)) { 
                 msgBox.Show(this, "Please get your CLIENT KEY from ZOFFICE and save it in the above box.  You must also enable 'Brightwell Connect' as an Integration Provider", MessageBoxButton.OK);
                 return;

@@ -46,7 +46,7 @@ namespace MelvaZo
         private void openPatientDetails(object sender, RoutedEventArgs e)
         {
             
-            DataGridRow row = (DataGridRow)gridPatientList.ItemContainerGenerator.ContainerFromIndex(gridPatientList.SelectedIndex);
+            DataGridRow row = DataGridRow.GetRowContainingElement((FrameworkElement)sender);
             // The statement ID comes from the text of the first grid column, which must stay the
             // ID column for this conversion to work.
             string txtSciptID = ((TextBlock)((DataGridCell)gridPatientList.Columns[0].GetCellContent(row).Parent).Content).Text;

@@ -75,7 +75,7 @@ namespace MelvaZo
             {
                 people = db.Query<corumPatientData>(personColumns + " WHERE PersonID = @personID", new { personID }).ToList();
             }
-            return posworksAPI.convertPatientData(people[0]);
+            return people.Count == 0 ? null : posworksAPI.convertPatientData(people[0]);
         }
     }
 }

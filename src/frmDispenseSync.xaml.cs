@@ -95,9 +95,8 @@ namespace MelvaZo
         {
             var dataGrid = this.gridPatientList;
 
-            // The chosen record is found through the grid's SelectedIndex, not through the button
-            // that raised the event.
-            DataGridRow row = (DataGridRow)gridPatientList.ItemContainerGenerator.ContainerFromIndex(dataGrid.SelectedIndex);
+            // The chosen record is the row of the button that raised the event.
+            DataGridRow row = DataGridRow.GetRowContainingElement((FrameworkElement)sender);
             // Dispense ID is read from the text of column 0, so that column must stay first and
             // stay a text column.
             TextBlock cellContent = (TextBlock)gridPatientList.Columns[0].GetCellContent(row).Parent.GetValue(ContentProperty);

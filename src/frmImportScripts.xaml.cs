@@ -59,8 +59,8 @@ namespace MelvaZo
             gridScriptData.ItemsSource = null;
 
             // The picker's date is read on every load, so navigating between patients keeps the
-            // chosen date.
-            curDateSelection = (DateTime)dateStart.SelectedDate;
+            // chosen date; a cleared picker keeps the last one.
+            curDateSelection = dateStart.SelectedDate ?? curDateSelection;
 
             if (getScripts == true)
             {
@@ -166,7 +166,7 @@ namespace MelvaZo
                 string strResponse = Utility.callZephyrAPI(RestSharp.Method.Get, "scripts/getManualScripts/", true, px.ClaimID.ToString(), "", "");
 
                 List<zephyrScriptData> resultList = JsonConvert.DeserializeObject<zephyrResponseDataList>(strResponse).scripts;
-                if (resultList.Count > 0)
+                if (resultList != null && resultList.Count > 0)
                 {
                     foreach (zephyrScriptData s in resultList)
                     {
@@ -326,7 +326,8 @@ namespace MelvaZo
                 worker.ReportProgress(percentComplete, peoName);
 
                 px.scripts = new List<IZephyrScriptData>();
-                List<AScript> scriptList = minfosAPI.getPatientScriptList(px.dispenseID, dispenseDate, worker, peoName);
+                // A failed fetch (null, logged by getPatientScriptList) leaves the patient with no scripts.
+                List<AScript> scriptList = minfosAPI.getPatientScriptList(px.dispenseID, dispenseDate, worker, peoName) ?? new List<AScript>();
                 // Scripts are sorted by dispensed date, newest first.
                 scriptList.Sort((x, y) => y.ADispensedDate.CompareTo(x.ADispensedDate));
 
@@ -349,6 +350,7 @@ namespace MelvaZo
                         px.scripts.Add(r);
                     }
                 }
+                count++;
             }
         }
 
@@ -582,7 +584,7 @@ namespace MelvaZo
                 }
                 else
                 {
-                    curDateSelection = (DateTime)dateStart.SelectedDate;
+                    curDateSelection = dateStart.SelectedDate ?? curDateSelection;
                     getPatientData(true);
                 }
             }

@@ -81,12 +81,10 @@ namespace MelvaZo
 
         private void openPatientDetails(object sender, RoutedEventArgs e)
         {
-            // The ID is read from the visible cell of column 0 of the selected row. Reordering the
-            // columns so that the customer ID is no longer first would change which value is
-            // parsed.
-            DataGridRow row = (DataGridRow)gridPatientList
-            .ItemContainerGenerator
-            .ContainerFromIndex(gridPatientList.SelectedIndex);
+            // The ID is read from the visible cell of column 0 of the clicked button's row.
+            // Reordering the columns so that the customer ID is no longer first would change which
+            // value is parsed.
+            DataGridRow row = DataGridRow.GetRowContainingElement((FrameworkElement)sender);
 
             TextBlock dataSource = new TextBlock();
             dataSource = (gridPatientList.Columns[0].GetCellContent(row).Parent as DataGridCell).Content as TextBlock;
@@ -160,7 +158,7 @@ namespace MelvaZo
             List<zephyrPatientData> pxDataList = responseData.patients;
 
             if (pxDataList.Count == 0) {
-                msgBox.Show(this, "No Patients to match");
+                Application.Current.Dispatcher.Invoke(new Action(() => msgBox.Show(this, "No Patients to match")));
                 return;
             }
             switch (dispenseDetails.dispenseType)
@@ -502,9 +500,7 @@ namespace MelvaZo
 
         private void openPatientHistory(object sender, RoutedEventArgs e)
         {
-            DataGridRow row = (DataGridRow)gridPatientList
-             .ItemContainerGenerator
-             .ContainerFromIndex(gridPatientList.SelectedIndex);
+            DataGridRow row = DataGridRow.GetRowContainingElement((FrameworkElement)sender);
 
             TextBlock dataSource = new TextBlock();
             dataSource = (gridPatientList.Columns[0].GetCellContent(row).Parent as DataGridCell).Content as TextBlock;

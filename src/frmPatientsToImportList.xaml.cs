@@ -52,6 +52,8 @@ namespace MelvaZo
         private void Row_DoubleClick(object sender, MouseButtonEventArgs e)
         {
             zephyrPatientData patientData = (sender as DataGrid).SelectedItem as zephyrPatientData;
+            // A double-click on a header or an empty area has no row to move.
+            if (patientData == null) return;
             if (patientData.isSelected)
             {
                 patientData.isSelected = false;

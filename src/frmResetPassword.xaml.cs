@@ -19,7 +19,7 @@ namespace MelvaZo
         bool passSyntaxAccept = false;
         /// <summary>
         /// Only this flag gates Save. It is set only when both boxes match and the first passed the
-        /// strength check, and it is cleared on a mismatch but not in the not-strong-enough branch.
+        /// strength check, and it is cleared on a mismatch and in the not-strong-enough branch.
         /// </summary>
         bool passAccept = false;
 
@@ -165,6 +165,7 @@ namespace MelvaZo
                 // the password again.
                 txtPassword.Password = "";
                 txtPassword2.Password = "";
+                passAccept = false;
                 txtPassword.Background = myBrushes.no;
                 txtPassword2.Background = myBrushes.no;
                 txtPassword.Focus();

@@ -47,9 +47,9 @@ namespace MelvaZo
         private void openPatientDetails(object sender, RoutedEventArgs e)
         {
             DataGrid dg = gridPatientList;
-            // Takes the selected row's container, then the text of column 0 (Batch ID) and column
+            // Takes the clicked button's row, then the text of column 0 (Batch ID) and column
             // 1 (Batch Date); Convert.ToInt32 throws if the ID text is not an integer.
-            DataGridRow row = (DataGridRow)dg.ItemContainerGenerator.ContainerFromIndex(dg.SelectedIndex);
+            DataGridRow row = DataGridRow.GetRowContainingElement((FrameworkElement)sender);
             DataGridCell selCell = (DataGridCell)dg.Columns[0].GetCellContent(row).Parent;
             DataGridCell fileNoCell = (DataGridCell)dg.Columns[1].GetCellContent(row).Parent;
             TextBlock selText = (TextBlock)selCell.Content;

@@ -98,10 +98,13 @@ namespace MelvaZo
         private void btnSaveAndClose_Click(object sender, RoutedEventArgs e)
         {
             string dateofinjury = txtDOI.Text;
-            // Convert.ToDateTime throws on text it cannot parse, such as 32/13/20, which stops the
-            // save; an empty box leaves DateOfInjury as the binding set it.
+            // Text that is no date, such as 32/13/20, stops the save; an empty box leaves
+            // DateOfInjury as the binding set it.
             if (!string.IsNullOrEmpty(dateofinjury))
-                pageData.DateOfInjury = Utility.convertDateToMysqlString(Convert.ToDateTime(dateofinjury));
+            {
+                if (!DateTime.TryParse(dateofinjury, out DateTime injuryDate)) return;
+                pageData.DateOfInjury = Utility.convertDateToMysqlString(injuryDate);
+            }
 
             // Serialises the whole record as indented JSON, including the edits pushed in by the
             // bindings; the window closes once the post returns.

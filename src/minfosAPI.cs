@@ -34,9 +34,8 @@ namespace MelvaZo
             try
             {
                 HttpWebRequest webRequest = CreateWebRequest(_url, _action);
-                // The 3000 ms timeout applies to the synchronous request-stream and response
-                // calls, but not to the BeginGetResponse path, so the wait below has no limit of
-                // its own.
+                // On .NET the 3000 ms timeout also ends the BeginGetResponse path, so a server that
+                // never answers ends the wait below with a WebException.
                 webRequest.Timeout = 3000;
                 InsertSoapEnvelopeIntoWebRequest(soapEnvelopeXml, webRequest);
                 // The call starts asynchronously and then blocks until it finishes, which makes
@@ -82,7 +81,7 @@ namespace MelvaZo
                 {
                     return ("", false);
                 }
-                var standardResponse = (HttpWebResponse)(e.Response);
+                using var standardResponse = (HttpWebResponse)(e.Response);
                 if (standardResponse.StatusCode == HttpStatusCode.InternalServerError)
                 {
                     return ("", true);
@@ -486,13 +485,13 @@ namespace MelvaZo
                             }
                             else
                             {
-                                // A failed lookup returns null and is cached as null. Reading
-                                // AFullName on it then throws, and the whole list is abandoned.
+                                // A failed lookup returns null; it is not cached, and the script
+                                // gets no prescriber name or number.
                                 curPrescriber = minfosAPI.getPrescriberDetailsInfo(curPrescriberCode.ToString());
-                                presStore.Add(curPrescriber);
+                                if (curPrescriber != null) presStore.Add(curPrescriber);
                             }
-                            curPrescriberName = curPrescriber.AFullName;
-                            curPrescriberNumber = curPrescriber.APrescriberNumber;
+                            curPrescriberName = curPrescriber?.AFullName;
+                            curPrescriberNumber = curPrescriber?.APrescriberNumber;
                         }
                         x.prescriberNumber = curPrescriberNumber;
                         x.prescriberSurname = curPrescriberName;
@@ -558,8 +557,7 @@ namespace MelvaZo
             }
         }
         /// <summary>
-        /// Missing text fields become "". A null AAddress throws inside the try, and the method
-        /// then returns an empty zephyrPatientData instead of null.
+        /// Missing text fields, and those of a missing address, become "".
         /// </summary>
         public static zephyrPatientData convertPatientData(ACustomer patientData)
         {
@@ -572,11 +570,11 @@ namespace MelvaZo
                 {
                     FirstName = patientData.AFirstName ?? "",
                     LastName = patientData.ALastName ?? "",
-                    Address = patientData.AAddress.AStreet ?? "",
+                    Address = patientData.AAddress?.AStreet ?? "",
                     dispenseID = patientData.ACode.ToString(),
                     dateOfBirth = patientData.dateOfBirth ?? "",
-                    SuburbName = patientData.AAddress.ATown ?? "",
-                    Postcode = patientData.AAddress.APostCode.ToString() ?? "",
+                    SuburbName = patientData.AAddress?.ATown ?? "",
+                    Postcode = patientData.AAddress?.APostCode?.ToString() ?? "",
                     custPhone = patientData.custPhone ?? ""
 
 

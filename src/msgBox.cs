@@ -8,7 +8,7 @@ namespace MelvaZo
         public static MessageBoxResult Show(Window curForm, string message, System.Windows.MessageBoxButton _btnType = MessageBoxButton.OK)
         {
             var ShowMsg = new msgbox(message, _btnType);
-            if (ShowMsg.Owner != null)
+            if (curForm != null && curForm.IsLoaded)
             {
                 ShowMsg.Owner = curForm;
             }

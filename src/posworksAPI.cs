@@ -96,8 +96,8 @@ namespace MelvaZo
 
 
             }
-            // Throws ArgumentOutOfRangeException if no patient has this ID.
-            return convertPatientData(customers[0]);
+            // Null if no patient has this ID, as the other dispense APIs give.
+            return customers.Count == 0 ? null : convertPatientData(customers[0]);
         }
         /// <summary>
         /// Unlike the SOAP conversion, dateOfBirth is passed through without a fallback, so it can

@@ -70,7 +70,7 @@ namespace MelvaZo
 
                 if (getToken == false)
                 {
-                    if (String.IsNullOrEmpty(dispenseDetails.curZToken))
+                    if (String.IsNullOrEmpty(dispenseDetails.curZToken) || dispenseDetails.curZToken == "false")
                     {
                         dispenseDetails.curZToken = getNewToken();
                     }
@@ -126,12 +126,12 @@ namespace MelvaZo
         {
 
             var newPatientData = new zephyrPatientData();
-            newPatientData.FirstName = patientData.FirstName.Trim();
-            newPatientData.LastName = patientData.LastName.Trim(); 
-            newPatientData.Address = patientData.homeAddress.Trim();
+            newPatientData.FirstName = patientData.FirstName?.Trim() ?? "";
+            newPatientData.LastName = patientData.LastName?.Trim() ?? ""; 
+            newPatientData.Address = patientData.homeAddress?.Trim() ?? "";
             newPatientData.dispenseID = patientData.id.Trim();
             newPatientData.dateOfBirth = patientData.DateOfBirth;
-            newPatientData.SuburbName = patientData.SuburbName.Trim();
+            newPatientData.SuburbName = patientData.SuburbName?.Trim() ?? "";
             newPatientData.Postcode = patientData.homePostCode;
             newPatientData.custPhone = patientData.custPhone;
 
@@ -142,13 +142,15 @@ namespace MelvaZo
         public static zephyrPatientData getCustomerData(String ZdispenseID)
         {
             String apiRes = callZAPI(Method.Get,"Client?ids="+ZdispenseID);
+            // A failed call or no such patient gives null, as the other dispense APIs do
+            if (apiRes == "false") return null;
             // Parse from JSON
 
             var patientData = JsonConvert.DeserializeObject<List<zDispensePatientData>>(apiRes);
 
 
             // convert from zdispense data to zephyrdata
-            return ConvertPatientData(patientData[0]);
+            return patientData.Count == 0 ? null : ConvertPatientData(patientData[0]);
 
         }
 

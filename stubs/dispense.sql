@@ -2,7 +2,7 @@
   dispense.sql - stands in for the SQL Server databases of the posworks and corum dispensing systems
   that MelvaZo reads (src/posworksAPI.cs, src/corumAPI.cs). SQL Server cannot run on Linux here, so
   this is a plain T-SQL script for a local SQL Server on Windows, with the same customers and
-  scripts as dispense.json (ids as strings).
+  scripts as dispense.json (ids as strings), but for customer 1009 and her script.
 
   <server> below is the dispense server saved in Settings (this computer, e.g. localhost).
   Part 1 (posworks, dispense type 1) must go on the named instance POSWORKS, which is where

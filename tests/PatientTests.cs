@@ -53,6 +53,10 @@ namespace MelvaZo.Tests
             Assert.Equal("1003", mary.dispenseID);
 
             Assert.False(Utility.updateCustomerInfoOnly(null));
+
+            zephyrPatientData noAddress = minfosAPI.getCustomerData("1009");
+            Assert.Equal("Nora", noAddress.FirstName);
+            Assert.Equal("", noAddress.Postcode);
         }
 
         [Fact]
@@ -93,6 +97,9 @@ namespace MelvaZo.Tests
             Assert.Equal("", without.prescriberSurname);
 
             Assert.Empty(minfosAPI.getPatientScriptList("1008", "2026-06-01T00:00:00Z", worker, "Marie Jones"));
+            // Prescriber 509 is no longer in the dispense system.
+            AScript prescriberGone = Assert.Single(minfosAPI.getPatientScriptList("1009", "2026-06-01T00:00:00Z", worker, "Nora Nohome"));
+            Assert.Null(prescriberGone.prescriberSurname);
         }
 
         [Fact]

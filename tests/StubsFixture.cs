@@ -29,14 +29,15 @@ namespace MelvaZo.Tests
     }
 
     /// <summary>
-    /// Starts the claims replacement on a free loopback port and the minfos replacement on its own
-    /// port, points the settings file at the claims one, signs in and loads the profile, as the
+    /// Starts the claims replacement on a free loopback port and the minfos and zDispense replacements
+    /// on their own ports, points the settings file at the claims one, signs in and loads the profile, as the
     /// program's start does.
     /// </summary>
     public class StubServers : System.IDisposable
     {
         readonly WebApplication claims;
         readonly WebApplication minfos;
+        readonly WebApplication zDispense;
 
         public StubServers()
         {
@@ -47,8 +48,10 @@ namespace MelvaZo.Tests
             string folder = System.AppContext.BaseDirectory;
             claims = ClaimsService.Create("http://localhost:" + port, Path.Combine(folder, "seed.json"));
             minfos = MinfosServer.Create("http://localhost:8801", Path.Combine(folder, "dispense.json"));
+            zDispense = ZDispenseServer.Create("http://localhost:8800", Path.Combine(folder, "dispense.json"));
             claims.StartAsync().Wait();
             minfos.StartAsync().Wait();
+            zDispense.StartAsync().Wait();
 
             zephyrSettings.stored = new settingsData { zephyrURL = "http://localhost:" + port + "/" };
             zephyrSettings.stored.save();
@@ -66,6 +69,7 @@ namespace MelvaZo.Tests
         {
             claims.StopAsync().Wait();
             minfos.StopAsync().Wait();
+            zDispense.StopAsync().Wait();
         }
     }
 
