@@ -93,8 +93,6 @@ namespace MelvaZo
 
         private void syncToPatient(object sender, RoutedEventArgs e)
         {
-            var dataGrid = this.gridPatientList;
-
             // The chosen record is the row of the button that raised the event.
             DataGridRow row = DataGridRow.GetRowContainingElement((FrameworkElement)sender);
             // Dispense ID is read from the text of column 0, so that column must stay first and

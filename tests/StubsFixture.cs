@@ -29,9 +29,9 @@ namespace MelvaZo.Tests
     }
 
     /// <summary>
-    /// Starts the claims replacement on a free loopback port and the minfos and zDispense replacements
-    /// on their own ports, points the settings file at the claims one, signs in and loads the profile, as the
-    /// program's start does.
+    /// Starts the claims replacement on a free loopback port and the minfos and zDispense
+    /// replacements on their own ports, points the settings file at the claims one, signs in and
+    /// loads the profile, as the program's start does.
     /// </summary>
     public class StubServers : System.IDisposable
     {
