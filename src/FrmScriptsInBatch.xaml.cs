@@ -12,18 +12,18 @@ namespace MelvaZo
     /// </summary>
     public partial class frmScriptsInBatch : Window
     {
-        int ScrBatchID;
+        int batchID;
 
         /// <summary>
         /// The batch ID is stored before InitializeComponent because loadData, called at the end of
         /// the constructor, sends it as the request parameter.
         /// </summary>
-        public frmScriptsInBatch(int _ScrBatchID, string BatchCode)
+        public frmScriptsInBatch(int _batchID, string batchDate)
         {
-            this.ScrBatchID = _ScrBatchID;
+            this.batchID = _batchID;
             this.InitializeComponent();
             
-            txtTitle.Text = "Script Batch Details: " + BatchCode;
+            txtTitle.Text = "Script Batch Details: " + batchDate;
 
 
             
@@ -40,7 +40,7 @@ namespace MelvaZo
         }
         private void loadData()
         {
-            var scriptsInBatch = JsonConvert.DeserializeObject<zephyrResponseDataList>(Utility.callZephyrAPI(Method.Get, "lists/getScriptsInBatch/", true, this.ScrBatchID.ToString(), "", ""));
+            var scriptsInBatch = JsonConvert.DeserializeObject<zephyrResponseDataList>(Utility.callZephyrAPI(Method.Get, "lists/getScriptsInBatch/", true, this.batchID.ToString(), "", ""));
 
             
             this.DataContext = scriptsInBatch;
@@ -57,17 +57,17 @@ namespace MelvaZo
         private void openPatientDetails(object sender, RoutedEventArgs e)
         {
             
-            // The script ID is read from the text of the first column of the clicked button's row, so
+            // The claim ID is read from the text of the first column of the clicked button's row, so
             // that column must keep holding the ID and must convert cleanly with Convert.ToInt32.
             DataGridRow row = DataGridRow.GetRowContainingElement((FrameworkElement)sender);
-            string txtSciptID = ((TextBlock)((DataGridCell)gridPatientList.Columns[0].GetCellContent(row).Parent).Content).Text;
-            frmPatientDetails frmPatList = new frmPatientDetails(Convert.ToInt32(txtSciptID));
+            string claimID = ((TextBlock)((DataGridCell)gridPatientList.Columns[0].GetCellContent(row).Parent).Content).Text;
+            frmPatientDetails patientDetails = new frmPatientDetails(Convert.ToInt32(claimID));
             
             
             // This list closes before the patient details dialog opens, so closing the details
             // does not return here.
             this.Close();
-            frmPatList.ShowDialog();
+            patientDetails.ShowDialog();
         }
 
         private void cmbCategory_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)

@@ -37,13 +37,13 @@ namespace MelvaZo
         {
             // The list is requested with the statement ID as the parameter; on the first call the
             // window is not loaded yet, so an empty result still shows an empty grid.
-            var scriptsInBatch = JsonConvert.DeserializeObject<zephyrResponseDataList>(Utility.callZephyrAPI(Method.Get, "lists/getScriptsInStatement/", true, this.statementID.ToString(), "", ""));
+            var scriptsInStatement = JsonConvert.DeserializeObject<zephyrResponseDataList>(Utility.callZephyrAPI(Method.Get, "lists/getScriptsInStatement/", true, this.statementID.ToString(), "", ""));
 
 
-            this.DataContext = scriptsInBatch;
+            this.DataContext = scriptsInStatement;
             if (this.IsLoaded)
             {
-                if (scriptsInBatch.scripts.Count == 0)
+                if (scriptsInStatement.scripts.Count == 0)
                 {
                     this.Close();
                 }

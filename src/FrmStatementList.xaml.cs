@@ -32,12 +32,12 @@ namespace MelvaZo
         {
             // The statement list is fetched with no parameters; the empty-list close below does
             // not apply on the first call from the constructor.
-            var patientListData = JsonConvert.DeserializeObject<zephyrResponseDataList>(Utility.callZephyrAPI(Method.Get, "lists/getStatementList/", true, "", "", ""));
+            var statementListData = JsonConvert.DeserializeObject<zephyrResponseDataList>(Utility.callZephyrAPI(Method.Get, "lists/getStatementList/", true, "", "", ""));
 
-            this.DataContext = patientListData;
+            this.DataContext = statementListData;
             if (this.IsLoaded)
             {
-                if (patientListData.statements.Count == 0)
+                if (statementListData.statements.Count == 0)
                 {
                     this.Close();
                 }
@@ -49,8 +49,8 @@ namespace MelvaZo
             DataGridRow row = DataGridRow.GetRowContainingElement((FrameworkElement)sender);
             // The statement ID comes from the text of the first grid column, which must stay the
             // ID column for this conversion to work.
-            string txtSciptID = ((TextBlock)((DataGridCell)gridPatientList.Columns[0].GetCellContent(row).Parent).Content).Text;
-            frmScriptsInStatement statementDetails = new frmScriptsInStatement(Convert.ToInt32(txtSciptID));
+            string statementID = ((TextBlock)((DataGridCell)gridPatientList.Columns[0].GetCellContent(row).Parent).Content).Text;
+            frmScriptsInStatement statementDetails = new frmScriptsInStatement(Convert.ToInt32(statementID));
             
             
             // This window closes first, so the statement details dialog does not return to the

@@ -8,10 +8,10 @@ namespace MelvaZo
     public partial class frmScriptRequirements : Window
     {   
 
-        public frmScriptRequirements(List<zephyrScriptData> scriptsToUpload)
+        public frmScriptRequirements(List<zephyrScriptData> requiredScripts)
         {
             InitializeComponent();
-            gridPatientList.ItemsSource = scriptsToUpload;
+            gridPatientList.ItemsSource = requiredScripts;
         }
 
         /// <summary>

@@ -50,16 +50,16 @@ namespace MelvaZo
             // Takes the clicked button's row, then the text of column 0 (Batch ID) and column
             // 1 (Batch Date); Convert.ToInt32 throws if the ID text is not an integer.
             DataGridRow row = DataGridRow.GetRowContainingElement((FrameworkElement)sender);
-            DataGridCell selCell = (DataGridCell)dg.Columns[0].GetCellContent(row).Parent;
-            DataGridCell fileNoCell = (DataGridCell)dg.Columns[1].GetCellContent(row).Parent;
-            TextBlock selText = (TextBlock)selCell.Content;
-            TextBlock fileNoText = (TextBlock)fileNoCell.Content;
-            int batchID = Convert.ToInt32(selText.Text);
-            string batchDate = fileNoText.Text;
-            frmScriptsInBatch d = new frmScriptsInBatch(batchID, batchDate);
+            DataGridCell batchIDCell = (DataGridCell)dg.Columns[0].GetCellContent(row).Parent;
+            DataGridCell batchDateCell = (DataGridCell)dg.Columns[1].GetCellContent(row).Parent;
+            TextBlock batchIDText = (TextBlock)batchIDCell.Content;
+            TextBlock batchDateText = (TextBlock)batchDateCell.Content;
+            int batchID = Convert.ToInt32(batchIDText.Text);
+            string batchDate = batchDateText.Text;
+            frmScriptsInBatch batchScripts = new frmScriptsInBatch(batchID, batchDate);
             // The list closes first, then the batch's scripts open as a dialog.
             this.Close();
-            d.ShowDialog();
+            batchScripts.ShowDialog();
         }
 
     }
