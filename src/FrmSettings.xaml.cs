@@ -40,8 +40,8 @@ namespace MelvaZo
         {
             // The combo must be filled before SelectedValue is set, or the stored dispense type
             // would have no item to match.
-            var Evteza = JsonConvert.DeserializeObject<zephyrResponseDataList>(Utility.callZephyrAPI(Method.Get, "lists/getDispenseSystems", true, "", "", ""));
-            cmbDispenseSystem.ItemsSource = Evteza.dispenseSystems;
+            var dispenseSystemsData = JsonConvert.DeserializeObject<zephyrResponseDataList>(Utility.callZephyrAPI(Method.Get, "lists/getDispenseSystems", true, "", "", ""));
+            cmbDispenseSystem.ItemsSource = dispenseSystemsData.dispenseSystems;
         }
 
         private void btnSave_Click(object sender, RoutedEventArgs e)

@@ -164,12 +164,12 @@ namespace MelvaZo
         {
             // Only the dispense ID and the claims CustomerID are sent, because this call just
             // links the two records.
-            zephyrPatientData wrkData = new zephyrPatientData()
+            zephyrPatientData linkData = new zephyrPatientData()
             {
                 dispenseID = dispenseID,
                 CustomerID = importedPatient.CustomerID
             };
-            var jsonBody = JsonConvert.SerializeObject(wrkData, Newtonsoft.Json.Formatting.Indented);
+            var jsonBody = JsonConvert.SerializeObject(linkData, Newtonsoft.Json.Formatting.Indented);
             zephyrResponseDataList patientResponse = JsonConvert.DeserializeObject<zephyrResponseDataList>(Utility.callZephyrAPI(Method.Post, "customers/updateCustomerDispenseID/", true, "", jsonBody, ""));
             // The details are refreshed from the dispensing system only after the link succeeds.
             // If the link fails, the window stays open so another record can be chosen.
@@ -262,12 +262,12 @@ namespace MelvaZo
 
             // The Z server is queried by last name only. The filter below also requires the first
             // name prefix to match.
-            List<zDispensePatientData> x = JsonConvert.DeserializeObject<List<zDispensePatientData>>(zDispenseAPI.callZAPI(Method.Get, "Client/Query?Keyword=" + zephyrLastName, "", "false", false));
+            List<zDispensePatientData> patients = JsonConvert.DeserializeObject<List<zDispensePatientData>>(zDispenseAPI.callZAPI(Method.Get, "Client/Query?Keyword=" + zephyrLastName, "", "false", false));
 
 
             var views = new CollectionViewSource()
             {
-                Source = x
+                Source = patients
             }.View;
 
             Predicate<object> filter = delegate (object item)
@@ -287,18 +287,18 @@ namespace MelvaZo
         {
             // The server query is narrowed again locally, so only prefix matches on both names are
             // shown.
-            List<posworksPatientData> x = posworksAPI.getCustomers(zephyrLastName, zephyrFirstName);
+            List<posworksPatientData> patients = posworksAPI.getCustomers(zephyrLastName, zephyrFirstName);
 
             var views = new CollectionViewSource()
             {
-                Source = x
+                Source = patients
             }.View;
 
             Predicate<object> filter = delegate (object item)
             {
-                var wtf = ((posworksPatientData)item);
-                var firstName = wtf.FirstName.ToLower().StartsWith(zephyrFirstName);
-                var lastName = wtf.LastName.ToLower().StartsWith(zephyrLastName);
+                var patient = ((posworksPatientData)item);
+                var firstName = patient.FirstName.ToLower().StartsWith(zephyrFirstName);
+                var lastName = patient.LastName.ToLower().StartsWith(zephyrLastName);
 
                 return lastName && firstName;
             };
@@ -310,18 +310,18 @@ namespace MelvaZo
         private ICollectionView searchPatientCorum(string zephyrFirstName, string zephyrLastName)
         {
             // Same local prefix filter as Posworks, applied to the Corum results.
-            List<corumPatientData> x = corumAPI.getCustomers(zephyrLastName, zephyrFirstName);
+            List<corumPatientData> patients = corumAPI.getCustomers(zephyrLastName, zephyrFirstName);
 
             var views = new CollectionViewSource()
             {
-                Source = x
+                Source = patients
             }.View;
 
             Predicate<object> filter = delegate (object item)
             {
-                var wtf = ((corumPatientData)item);
-                var firstName = wtf.FirstName.ToLower().StartsWith(zephyrFirstName);
-                var lastName = wtf.LastName.ToLower().StartsWith(zephyrLastName);
+                var patient = ((corumPatientData)item);
+                var firstName = patient.FirstName.ToLower().StartsWith(zephyrFirstName);
+                var lastName = patient.LastName.ToLower().StartsWith(zephyrLastName);
 
                 return lastName && firstName;
             };

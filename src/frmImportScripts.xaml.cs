@@ -317,17 +317,17 @@ namespace MelvaZo
             decimal totalCount = Convert.ToDecimal(patientList.Count);
             decimal count = 0;
             int percentComplete = 0;
-            string peoName;
+            string pxName;
             string dispenseDate = Utility.convertDateToUTCString(curDateSelection);
             foreach (zephyrPatientData px in patientList)
             {
-                peoName = px.FirstName + " " + px.LastName;
+                pxName = px.FirstName + " " + px.LastName;
                 percentComplete = Convert.ToInt32((count / totalCount) * 100);
-                worker.ReportProgress(percentComplete, peoName);
+                worker.ReportProgress(percentComplete, pxName);
 
                 px.scripts = new List<IZephyrScriptData>();
                 // A failed fetch (null, logged by getPatientScriptList) leaves the patient with no scripts.
-                List<AScript> scriptList = minfosAPI.getPatientScriptList(px.dispenseID, dispenseDate, worker, peoName) ?? new List<AScript>();
+                List<AScript> scriptList = minfosAPI.getPatientScriptList(px.dispenseID, dispenseDate, worker, pxName) ?? new List<AScript>();
                 // Scripts are sorted by dispensed date, newest first.
                 scriptList.Sort((x, y) => y.ADispensedDate.CompareTo(x.ADispensedDate));
 
@@ -340,7 +340,7 @@ namespace MelvaZo
                     // Here the counter is incremented first. With 4 scripts this reports 25, 50,
                     // 75 and 100.
                     percentComplete = Convert.ToInt32((counter / totalScriptCount) * 100);
-                    worker.ReportProgress(percentComplete, peoName);
+                    worker.ReportProgress(percentComplete, pxName);
                     r.patientFirstName = px.FirstName;
                     r.patientSurname = px.LastName;
                     // The patient names are set on every script, including those filtered out
@@ -474,7 +474,7 @@ namespace MelvaZo
                     getZCostPrices();
                 }
 
-                List<IZephyrScriptData> patientList2 = new List<IZephyrScriptData>();
+                List<IZephyrScriptData> scriptsToUpload = new List<IZephyrScriptData>();
                 foreach (zephyrPatientData px in patientList)
                 {
                     if (px.scripts != null)
@@ -485,12 +485,12 @@ namespace MelvaZo
                         foreach (var script in ps)
                         {
                             Utility.LogFile("Adding script", JsonConvert.SerializeObject(script), "", "", false);
-                            patientList2.Add(script);
+                            scriptsToUpload.Add(script);
                         }
                     }
                 }
 
-                frmScriptsToUpload fsu = new frmScriptsToUpload(patientList2);
+                frmScriptsToUpload fsu = new frmScriptsToUpload(scriptsToUpload);
                 fsu.ShowDialog();
                 // Cancelling the review form stops the upload before any confirmation or network
                 // call.
@@ -518,13 +518,13 @@ namespace MelvaZo
                         msgBox.Show(this, "Scripts have been uploaded - Batch " + zephyrSettings.pharmacyShortCode + batchCode, MessageBoxButton.OK);
                         int batchID = zr.newID;
                         string strResponse1 = Utility.callZephyrAPI(RestSharp.Method.Get, "scripts/checkBatchRequirements/", true, batchID.ToString(), "", "");
-                        List<zephyrScriptData> zList = JsonConvert.DeserializeObject<zephyrResponseDataList>(strResponse1).scripts;
+                        List<zephyrScriptData> requiredScripts = JsonConvert.DeserializeObject<zephyrResponseDataList>(strResponse1).scripts;
                         // A non-empty list means some originals have to be sent in, so the
                         // requirements form is shown for printing.
-                        if (zList.Count() != 0)
+                        if (requiredScripts.Count() != 0)
                         {
                             msgBox.Show(this, "You are required to send some scripts to Northwind Recoveries. The list will print now.", MessageBoxButton.OK);
-                            frmScriptRequirements frm = new frmScriptRequirements(zList);
+                            frmScriptRequirements frm = new frmScriptRequirements(requiredScripts);
                             frm.ShowDialog();
                         }
                         else

@@ -98,14 +98,14 @@ namespace MelvaZo
                 // A failed reply and an empty item list both get this same message.
                 if (resp.Result && resp.items.Count != 0)
                 {
-                    frmItemSearch d = new frmItemSearch(resp.items);
-                    d.Owner = this;
-                    d.ShowDialog();
+                    frmItemSearch itemSearch = new frmItemSearch(resp.items);
+                    itemSearch.Owner = this;
+                    itemSearch.ShowDialog();
                     // Null when the user closed the list without choosing, which leaves the script
                     // unchanged.
-                    if (d.item != null)
+                    if (itemSearch.item != null)
                     {
-                        curItem = d.item;
+                        curItem = itemSearch.item;
                         curScript.ItemID = curItem.ItemID;
                         curScript.ItemName = curItem.ItemName;
                         curScript.txtItem = curItem.ItemName;

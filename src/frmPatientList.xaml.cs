@@ -108,7 +108,7 @@ namespace MelvaZo
                 dataComboBox = ((ComboboxValue)cmbActive.SelectedItem).Id;
             } 
 
-            ICollectionView collection1 = new CollectionViewSource() { Source = pageData }.View;
+            ICollectionView patientListView = new CollectionViewSource() { Source = pageData }.View;
             int isArchived = 0;
             bool isActive = true;
             switch (dataComboBox)
@@ -134,11 +134,11 @@ namespace MelvaZo
 
             // The filter captures the locals set above. A new view is built on each call, so
             // changing the selection rebuilds the filter instead of mutating an old one.
-            collection1.Filter = delegate (object item)
+            patientListView.Filter = delegate (object item)
             { 
                return ((zephyrPatientData)item).activeClaim.Equals(isActive) && ((zephyrPatientData)item).archive.Equals(isArchived) ; 
             };
-            gridPatientList.ItemsSource = collection1;
+            gridPatientList.ItemsSource = patientListView;
         }
 
         private void cmbActive_selectionChanged(object sender, SelectionChangedEventArgs e)
@@ -282,36 +282,36 @@ namespace MelvaZo
                 worker.ReportProgress((int)progress, patient.FirstName + " " + patient.LastName);
                 foreach (var patientD in dataResponse)
                 {
-                    string FName;
-                    string LName;
-                    string CustAddress;
+                    string clientFirstName;
+                    string clientLastName;
+                    string clientAddress;
                     if (patientD.FirstName == null) //*Patient First Name
                     {
-                        FName = patientD.FirstName ?? "";
+                        clientFirstName = patientD.FirstName ?? "";
                     }
                     else
                     {
-                        FName = patientD.FirstName.ToLower();
+                        clientFirstName = patientD.FirstName.ToLower();
                     }
                     if (patientD.LastName == null) //*PatientLast Name
                     {
-                        LName = patientD.LastName ?? "";
+                        clientLastName = patientD.LastName ?? "";
 
                     }
                     else
                     {
-                        LName = patientD.LastName.ToLower();
+                        clientLastName = patientD.LastName.ToLower();
                     }
                     if (patientD.Address == null) //*PatientAddress
                     {
-                        CustAddress = patientD.Address ?? "";
+                        clientAddress = patientD.Address ?? "";
                     }
                     else
                     {
-                        CustAddress = patientD.Address.ToLower();
+                        clientAddress = patientD.Address.ToLower();
                     }
                     string dispenseID = patientD.id;
-                    if (FName == firstName && LName == lastName && CustAddress == custAddress)
+                    if (clientFirstName == firstName && clientLastName == lastName && clientAddress == custAddress)
                     {
                         string encPatient = JsonConvert.SerializeObject(new zephyrPatientData
                         {

@@ -35,14 +35,14 @@ namespace MelvaZo
             List<zephyrPatientData> sortedList = new List<zephyrPatientData>();
             sortedList = pageData.OrderBy(patient => patient.LastName).ThenBy(patient => patient.FirstName).ToList();
 
-            ICollectionView collection1 = new CollectionViewSource() { Source = sortedList }.View;
-            ICollectionView collection2 = new CollectionViewSource() { Source = sortedList }.View;
+            ICollectionView patientListView = new CollectionViewSource() { Source = sortedList }.View;
+            ICollectionView patientsToImportView = new CollectionViewSource() { Source = sortedList }.View;
 
-            collection1.Filter = delegate (object item) { return ((zephyrPatientData)item).isSelected.Equals(false); };
-            collection2.Filter = delegate (object item) { return ((zephyrPatientData)item).isSelected.Equals(true); };
+            patientListView.Filter = delegate (object item) { return ((zephyrPatientData)item).isSelected.Equals(false); };
+            patientsToImportView.Filter = delegate (object item) { return ((zephyrPatientData)item).isSelected.Equals(true); };
 
-            gridPatientList.ItemsSource = collection1;
-            gridPatientsToImport.ItemsSource = collection2;
+            gridPatientList.ItemsSource = patientListView;
+            gridPatientsToImport.ItemsSource = patientsToImportView;
         }
 
         /// <summary>

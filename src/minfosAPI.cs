@@ -436,7 +436,7 @@ namespace MelvaZo
         /// fills in each script's prescriber name and number. Returns an empty list when the
         /// customer has no scripts. Returns null on any failure, after logging it.
         /// </summary>
-        public static List<AScript> getPatientScriptList(string customerCode, string dateFrom, BackgroundWorker worker, string pxNames)
+        public static List<AScript> getPatientScriptList(string customerCode, string dateFrom, BackgroundWorker worker, string pxName)
         {
             try
             {
@@ -444,7 +444,7 @@ namespace MelvaZo
                 List<AScript> scriptResult = new List<AScript>();
 
                 List<genericCodeList> codesList = new List<genericCodeList>();
-                worker.ReportProgress(50, pxNames + " getting script codes");
+                worker.ReportProgress(50, pxName + " getting script codes");
                 // The result's bool flag is ignored. A failed call yields "", which deserialises
                 // to null, and the member chain then throws into the catch.
                 List<AScriptIdentifier> scriptCodes = JsonConvert.DeserializeObject<MinfosResponse>(createTaskDetails("getScriptCodes", codesList, scriptDates: dateFrom, searchCode: customerId).Item1).SEnvelope.SBody.SearchForScriptsByCustomerCodesResponse.SearchForScriptsByCustomerCodesResult.AScriptIdentifier;
@@ -456,7 +456,7 @@ namespace MelvaZo
                     {
                         scriptIds.Add(new genericCodeList { ACode = (int)x.ACode });
                     }
-                    worker.ReportProgress(75, pxNames + " getting script data");
+                    worker.ReportProgress(75, pxName + " getting script data");
                     scriptResult = JsonConvert.DeserializeObject<MinfosResponse>(createTaskDetails("getScriptsDetails", scriptIds).Item1).SEnvelope.SBody.GetScriptsResponse.GetScriptsResult.AScript;
 
                     string curPrescriberNumber = "";
@@ -534,8 +534,8 @@ namespace MelvaZo
         {
             List<genericCodeList> codesList = new List<genericCodeList>();
             codesList.Add(new genericCodeList { ACode = 1 });
-            var (response, succussful) = createTaskDetails("getCustomerDetails", codesList);
-            return succussful == true;
+            var (response, successful) = createTaskDetails("getCustomerDetails", codesList);
+            return successful == true;
         }
         /// <summary>
         /// Returns null if dispenseID is not an integer, if the call fails, or if no customer is
@@ -561,12 +561,12 @@ namespace MelvaZo
         /// </summary>
         public static zephyrPatientData convertPatientData(ACustomer patientData)
         {
-            zephyrPatientData photPatientData = new zephyrPatientData();
+            zephyrPatientData newPatientData = new zephyrPatientData();
 
             try
             {
 #pragma warning disable CS8601 // Possible null reference assignment.
-                photPatientData = new zephyrPatientData
+                newPatientData = new zephyrPatientData
                 {
                     FirstName = patientData.AFirstName ?? "",
                     LastName = patientData.ALastName ?? "",
@@ -583,7 +583,7 @@ namespace MelvaZo
 
             }
             catch (Exception e) { Utility.LogFile(e.Message, "", "", "", false); }
-            return photPatientData;
+            return newPatientData;
         }
 
     }
