@@ -138,7 +138,6 @@ namespace MelvaZo
                         foundPatient = posworksAPI.getCustomerData(dispenseID);
                         break;
                 }
-                string SerialisedPatient = JsonConvert.SerializeObject(foundPatient, Newtonsoft.Json.Formatting.Indented);
                 newZephyrID = Utility.addPatientToZephyr(foundPatient);
                 // A returned ID of 0 means the patient was not added.
                 if (newZephyrID != 0)
@@ -216,8 +215,7 @@ namespace MelvaZo
             // Minfos search takes two calls. The first finds customer identifiers by name, and the
             // second fetches the full details for those identifiers.
             var detailsResponse = minfosAPI.createTaskDetails("getCustomerSearch", null, zephyrFirstName, zephyrLastName, "", "", "");
-            MinfosResponse patientInfo = null;
-            patientInfo = JsonConvert.DeserializeObject<MinfosResponse>(detailsResponse.Item1);
+            MinfosResponse patientInfo = JsonConvert.DeserializeObject<MinfosResponse>(detailsResponse.Item1);
 
             var customerIds = patientInfo.SEnvelope.SBody.SearchForCustomersByNameResponse.SearchForCustomersByNameResult.ACustomerIdentifier;
             // A null identifier list means the name search found nothing.
@@ -241,7 +239,7 @@ namespace MelvaZo
 
                 foreach (ACustomerIdentifier item in customerIds)
                 {
-                    patientList.Add(new genericCodeList() { ACode = (int)item.ACode });
+                    patientList.Add(new genericCodeList() { ACode = item.ACode });
                 }
 
                 var customers = JsonConvert.DeserializeObject<MinfosResponse>(minfosAPI.createTaskDetails("getCustomerDetails", patientList, "", "", "", "", "").Item1).SEnvelope.SBody.GetCustomersResponse.GetCustomersResult.ACustomer;

@@ -37,8 +37,7 @@ namespace MelvaZo
 
             patientList = _patientList;
 
-            DateTime mySelection = DateTime.Now.AddMonths(-6);
-            curDateSelection = mySelection;
+            curDateSelection = DateTime.Now.AddMonths(-6);
             dateStart.SelectedDate = curDateSelection;
 
             // Only the first load and date changes fetch scripts. Moving between patients just
@@ -390,10 +389,10 @@ namespace MelvaZo
             }
 
             // Values are shown with two decimals, for example 12.5 becomes "$12.50".
-            txtPatientValue.Text = "$" + string.Format("{0:0.00}", pxValue).ToString();
+            txtPatientValue.Text = "$" + string.Format("{0:0.00}", pxValue);
             txtScriptCount.Text = pxNumber.ToString();
             txtTotalScriptCount.Text = number.ToString();
-            txtTotalValue.Text = "$" + string.Format("{0:0.00}", value).ToString();
+            txtTotalValue.Text = "$" + string.Format("{0:0.00}", value);
         }
 
         private void onCheckChanged(object sender, RoutedEventArgs e)

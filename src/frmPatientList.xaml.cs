@@ -86,8 +86,7 @@ namespace MelvaZo
             // value is parsed.
             DataGridRow row = DataGridRow.GetRowContainingElement((FrameworkElement)sender);
 
-            TextBlock dataSource = new TextBlock();
-            dataSource = (gridPatientList.Columns[0].GetCellContent(row).Parent as DataGridCell).Content as TextBlock;
+            TextBlock dataSource = (gridPatientList.Columns[0].GetCellContent(row).Parent as DataGridCell).Content as TextBlock;
             int dataID = Convert.ToInt32(dataSource.Text);
 
             new frmPatientDetails(dataID).ShowDialog();
@@ -209,7 +208,7 @@ namespace MelvaZo
                 percent += 1;
                 // This is a percentage of patients processed. For example, the 3rd of 12 gives 25,
                 // and it is truncated to an int when reported.
-                progress = (decimal)percent / (decimal)count * 100;
+                progress = (decimal)percent / count * 100;
 
                 int customerId = patient.CustomerID;
                 // Names are trimmed and lower-cased before searching, while the address is only
@@ -218,8 +217,7 @@ namespace MelvaZo
                 string lastName = patient.LastName.Trim().ToLower();
                 string custAddress = patient.Address.ToLower();
                 var (resultMN, statusMN) = minfosAPI.createTaskDetails("getCustomerSearchWithAddress", null, firstName, lastName, "", custAddress);
-                string responseMinfos = resultMN;
-                MinfosResponse dataResponse = JsonConvert.DeserializeObject<MinfosResponse>(responseMinfos);
+                MinfosResponse dataResponse = JsonConvert.DeserializeObject<MinfosResponse>(resultMN);
                 var dataList = dataResponse.SEnvelope.SBody.SearchForCustomersByNameResponse.SearchForCustomersByNameResult.ACustomerIdentifier;
                 if (dataList != null)
                 {
@@ -268,7 +266,7 @@ namespace MelvaZo
             foreach (zephyrPatientData patient in pxDataList)
             {
                 percent += 1;
-                progress = (decimal)percent / (decimal)count * 100;
+                progress = (decimal)percent / count * 100;
 
                 int customerId = patient.CustomerID;
                 string firstName = patient.FirstName.Trim().ToLower();
@@ -287,7 +285,7 @@ namespace MelvaZo
                     string clientAddress;
                     if (patientD.FirstName == null) //*Patient First Name
                     {
-                        clientFirstName = patientD.FirstName ?? "";
+                        clientFirstName = "";
                     }
                     else
                     {
@@ -295,7 +293,7 @@ namespace MelvaZo
                     }
                     if (patientD.LastName == null) //*PatientLast Name
                     {
-                        clientLastName = patientD.LastName ?? "";
+                        clientLastName = "";
 
                     }
                     else
@@ -304,7 +302,7 @@ namespace MelvaZo
                     }
                     if (patientD.Address == null) //*PatientAddress
                     {
-                        clientAddress = patientD.Address ?? "";
+                        clientAddress = "";
                     }
                     else
                     {
@@ -351,7 +349,7 @@ namespace MelvaZo
             foreach (zephyrPatientData patient in pxDataList)
             {
                 percent += 1;
-                progress = (decimal)percent / (decimal)count * 100;
+                progress = (decimal)percent / count * 100;
 
                 int customerId = patient.CustomerID;
                 string firstName = patient.FirstName.Trim().ToLower();
@@ -401,7 +399,7 @@ namespace MelvaZo
             foreach (zephyrPatientData patient in pxDataList)
             {
                 percent += 1;
-                progress = (decimal)percent / (decimal)count * 100;
+                progress = (decimal)percent / count * 100;
 
                 int customerId = patient.CustomerID;
                 string firstName = patient.FirstName.Trim().ToLower();
@@ -451,7 +449,7 @@ namespace MelvaZo
             foreach (zephyrPatientData patient in pageData)
             {
                 percent += 1;
-                progress = (decimal)percent / (decimal)count * 100;
+                progress = (decimal)percent / count * 100;
                 worker.ReportProgress((int)progress, patient.FirstName + " " + patient.LastName);
 
                 // Only patients already linked to the dispensing system can be fetched from it.
@@ -502,8 +500,7 @@ namespace MelvaZo
         {
             DataGridRow row = DataGridRow.GetRowContainingElement((FrameworkElement)sender);
 
-            TextBlock dataSource = new TextBlock();
-            dataSource = (gridPatientList.Columns[0].GetCellContent(row).Parent as DataGridCell).Content as TextBlock;
+            TextBlock dataSource = (gridPatientList.Columns[0].GetCellContent(row).Parent as DataGridCell).Content as TextBlock;
             int dataID = Convert.ToInt32(dataSource.Text);
 
             new frmPatientHistory(dataID).ShowDialog();

@@ -32,8 +32,7 @@ namespace MelvaZo
         /// </summary>
         private void orderData()
         {
-            List<zephyrPatientData> sortedList = new List<zephyrPatientData>();
-            sortedList = pageData.OrderBy(patient => patient.LastName).ThenBy(patient => patient.FirstName).ToList();
+            List<zephyrPatientData> sortedList = pageData.OrderBy(patient => patient.LastName).ThenBy(patient => patient.FirstName).ToList();
 
             ICollectionView patientListView = new CollectionViewSource() { Source = sortedList }.View;
             ICollectionView patientsToImportView = new CollectionViewSource() { Source = sortedList }.View;

@@ -56,12 +56,12 @@ namespace MelvaZo
                     var zephyrResult = JsonConvert.DeserializeObject<zephyrResponseDataList>(zephyrResponse);
                     // A false result shows nothing and leaves the window open, so the user can
                     // correct the code and press Save again.
-                    bool result = zephyrResult.Result; if (result == true)
+                    if (zephyrResult.Result)
                     {
                         msgBox.Show(this, "Your password has been updated. Please log in again with your Username and new password.", MessageBoxButton.OK);
                         Close();
                         return;
-                    };
+                    }
                 }
             }
             else

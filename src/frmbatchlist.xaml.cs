@@ -46,12 +46,11 @@ namespace MelvaZo
 
         private void openPatientDetails(object sender, RoutedEventArgs e)
         {
-            DataGrid dg = gridPatientList;
             // Takes the clicked button's row, then the text of column 0 (Batch ID) and column
             // 1 (Batch Date); Convert.ToInt32 throws if the ID text is not an integer.
             DataGridRow row = DataGridRow.GetRowContainingElement((FrameworkElement)sender);
-            DataGridCell batchIDCell = (DataGridCell)dg.Columns[0].GetCellContent(row).Parent;
-            DataGridCell batchDateCell = (DataGridCell)dg.Columns[1].GetCellContent(row).Parent;
+            DataGridCell batchIDCell = (DataGridCell)gridPatientList.Columns[0].GetCellContent(row).Parent;
+            DataGridCell batchDateCell = (DataGridCell)gridPatientList.Columns[1].GetCellContent(row).Parent;
             TextBlock batchIDText = (TextBlock)batchIDCell.Content;
             TextBlock batchDateText = (TextBlock)batchDateCell.Content;
             int batchID = Convert.ToInt32(batchIDText.Text);

@@ -46,8 +46,7 @@ namespace MelvaZo
         private void btnSelect_Click(object sender, RoutedEventArgs e)
         {
             // With no row selected SelectedItem is null, so Select also returns null.
-            zephyrItemData d = (zephyrItemData)gridItemList.SelectedItem;
-            this._item = d;
+            this._item = (zephyrItemData)gridItemList.SelectedItem;
             this.Close();
         }
     }

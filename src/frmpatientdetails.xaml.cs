@@ -109,7 +109,7 @@ namespace MelvaZo
             // Serialises the whole record as indented JSON, including the edits pushed in by the
             // bindings; the window closes once the post returns.
             string data = JsonConvert.SerializeObject(this.pageData, Newtonsoft.Json.Formatting.Indented);
-            string retdata = Utility.callZephyrAPI(Method.Post, "customers/updateCustomerV116/", true, "", data);
+            Utility.callZephyrAPI(Method.Post, "customers/updateCustomerV116/", true, "", data);
             this.Close();
         }
 

@@ -26,14 +26,12 @@ namespace MelvaZo
         /// </summary>
         public static (string, bool) CallWebService(string minfosURL, string minfosAction, string minfosEnvelope)
         {        
-            var _url = minfosURL;
-            var _action = minfosAction;
             // The envelope is parsed before the try block, so an invalid envelope throws to the
             // caller instead of being reported as a failed call.
             XmlDocument soapEnvelopeXml = CreateSoapEnvelope(minfosEnvelope);
             try
             {
-                HttpWebRequest webRequest = CreateWebRequest(_url, _action);
+                HttpWebRequest webRequest = CreateWebRequest(minfosURL, minfosAction);
                 // On .NET the 3000 ms timeout also ends the BeginGetResponse path, so a server that
                 // never answers ends the wait below with a WebException.
                 webRequest.Timeout = 3000;
@@ -440,21 +438,20 @@ namespace MelvaZo
         {
             try
             {
-                var customerId = customerCode.ToString();
                 List<AScript> scriptResult = new List<AScript>();
 
                 List<genericCodeList> codesList = new List<genericCodeList>();
                 worker.ReportProgress(50, pxName + " getting script codes");
                 // The result's bool flag is ignored. A failed call yields "", which deserialises
                 // to null, and the member chain then throws into the catch.
-                List<AScriptIdentifier> scriptCodes = JsonConvert.DeserializeObject<MinfosResponse>(createTaskDetails("getScriptCodes", codesList, scriptDates: dateFrom, searchCode: customerId).Item1).SEnvelope.SBody.SearchForScriptsByCustomerCodesResponse.SearchForScriptsByCustomerCodesResult.AScriptIdentifier;
+                List<AScriptIdentifier> scriptCodes = JsonConvert.DeserializeObject<MinfosResponse>(createTaskDetails("getScriptCodes", codesList, scriptDates: dateFrom, searchCode: customerCode).Item1).SEnvelope.SBody.SearchForScriptsByCustomerCodesResponse.SearchForScriptsByCustomerCodesResult.AScriptIdentifier;
                 if (scriptCodes != null)
                 {
                     List<genericCodeList> scriptIds = new List<genericCodeList>();
 
                     foreach (AScriptIdentifier x in scriptCodes)
                     {
-                        scriptIds.Add(new genericCodeList { ACode = (int)x.ACode });
+                        scriptIds.Add(new genericCodeList { ACode = x.ACode });
                     }
                     worker.ReportProgress(75, pxName + " getting script data");
                     scriptResult = JsonConvert.DeserializeObject<MinfosResponse>(createTaskDetails("getScriptsDetails", scriptIds).Item1).SEnvelope.SBody.GetScriptsResponse.GetScriptsResult.AScript;
@@ -511,10 +508,9 @@ namespace MelvaZo
         {
             try
             {
-                var prescriberCodeText = prescriberCode.ToString();
                 // Deserialises the GetPrescribers reply. Returns null if the call or any step of
                 // the member chain fails.
-                return JsonConvert.DeserializeObject<MinfosResponse>(createTaskDetails("getPrescriberDetails", null, searchCode: prescriberCodeText).Item1).SEnvelope.SBody.GetPrescribersResponse.GetPrescribersResult.APrescriber;
+                return JsonConvert.DeserializeObject<MinfosResponse>(createTaskDetails("getPrescriberDetails", null, searchCode: prescriberCode).Item1).SEnvelope.SBody.GetPrescribersResponse.GetPrescribersResult.APrescriber;
 
             }
             catch (Exception e)

@@ -66,8 +66,6 @@ namespace MelvaZo
 
                 request.Method = apiMethod;
 
-                request.Method = apiMethod;
-
                 if (getToken == false)
                 {
                     if (String.IsNullOrEmpty(dispenseDetails.curZToken) || dispenseDetails.curZToken == "false")
