@@ -3,7 +3,6 @@ using RestSharp;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using static System.Collections.Specialized.BitVector32;
 
 namespace MelvaZo
 {

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using RestSharp;
 using System.Windows;
 using System.Windows.Controls;
-using static System.Collections.Specialized.BitVector32;
 
 namespace MelvaZo
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using static System.Collections.Specialized.BitVector32;
 
 namespace MelvaZo
 {

@@ -4,7 +4,6 @@ using RestSharp;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using static System.Collections.Specialized.BitVector32;
 
 namespace MelvaZo
 {

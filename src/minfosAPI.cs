@@ -520,8 +520,6 @@ namespace MelvaZo
             }
         }
 
-#pragma warning restore CS8600 // Converting null literal or possible null value to non-nullable type.
-
         /// <summary>
         /// Connectivity check that requests customer 1. A 500 from the server still counts as
         /// success, so the check does not prove that customer 1 exists.
@@ -583,6 +581,5 @@ namespace MelvaZo
         }
 
     }
-#pragma warning restore CS8625 // Cannot convert null literal to non-nullable reference type.
 
 }

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Windows;
 using Newtonsoft.Json;
 using RestSharp;
-using ZephyrDispenseSystem;
 using System.Security.Cryptography;
 using System.Text;
 using System.Net;
-using static System.Net.WebRequestMethods;
 using System.Web;
 
 namespace MelvaZo

@@ -1,9 +1,5 @@
 // Stands in, in the tests alone, for the program's msgBox dialog (src/msgBox.cs, a WPF window), so
 // that zDispenseAPI.cs, which shows it when the server can't be reached, compiles here. It shows nothing.
-namespace ZephyrDispenseSystem
-{
-}
-
 namespace MelvaZo
 {
     public static class msgBox
